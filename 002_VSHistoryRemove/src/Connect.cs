@@ -6,6 +6,7 @@ using EnvDTE80;
 using Microsoft.VisualStudio.CommandBars;
 using Microsoft.Win32;
 using System.Windows.Forms;
+using Process = System.Diagnostics.Process;
 
 namespace VSHistoryRemove
 {
