@@ -81,6 +81,14 @@ public class IdeTests
     }
 
     [Fact]
+    public void CleanupRestartQuitsIde()
+    {
+        var ide = new Ide("");
+        Exec(ide, Cleanup, DialogResult.Yes);
+        Assert.True(ide.IsDisposed);
+    }
+
+    [Fact]
     public void CleanupAnsweredNoKeepsLists()
     {
         Assert.True(Exec(new Ide(""), Cleanup, DialogResult.No));

@@ -118,25 +118,24 @@ namespace VSHistoryRemove
                         String fname;
 
                         // Both keys are opened writable under the IDE's own registry root in HKCU.
-                        // OpenSubKey returns null when a key is absent, and the loops below assume
-                        // both keys exist.
+                        // OpenSubKey returns null when a key is absent; an absent list is skipped.
                         RegistryKey rkF = Registry.CurrentUser.OpenSubKey(_applicationObject.RegistryRoot + @"\FileMRUList", true);
                         RegistryKey rkP = Registry.CurrentUser.OpenSubKey(_applicationObject.RegistryRoot + @"\ProjectMRUList", true);
 
                         // Each MRU entry is a separate named value, so the list is emptied by
                         // deleting every value name and leaving the key itself in place. The false
                         // argument lets a name that is already gone pass without an exception.
-                        foreach (string tName in rkF.GetValueNames())
+                        foreach (string tName in rkF?.GetValueNames() ?? new string[0])
                         {
                             rkF.DeleteValue(tName, false);
                         }
-                        foreach (string tName in rkP.GetValueNames())
+                        foreach (string tName in rkP?.GetValueNames() ?? new string[0])
                         {
                             rkP.DeleteValue(tName, false);
                         }
 
-                        rkF.Close();
-                        rkP.Close();
+                        rkF?.Close();
+                        rkP?.Close();
 
                         // FullName is empty when no solution is open. In that case the restart
                         // happens without the second confirmation.
@@ -150,7 +149,7 @@ namespace VSHistoryRemove
                                 // Passing true saves modified files before closing, which keeps
                                 // edits from being lost across the restart.
                                 _applicationObject.DTE.Solution.Close(true);
-                                Application.Exit();
+                                _applicationObject.Quit();
 
                                 // The path is quoted so a solution path containing spaces reaches
                                 // the new process as one argument. An empty name is left empty so
@@ -166,7 +165,7 @@ namespace VSHistoryRemove
                         {
                             fname = _applicationObject.DTE.Solution.FileName;
                             _applicationObject.DTE.Solution.Close(true);
-                            Application.Exit();
+                            _applicationObject.Quit();
 
                             if (fname != "") fname = "\"" + fname + "\"";
                             Process.Start(Application.ExecutablePath, fname);

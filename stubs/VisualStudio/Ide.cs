@@ -45,6 +45,9 @@ public class Ide : Form
         Controls.Add(Standard);
     }
 
+    // The IDE's own window loop does not end on an add-in's Application.Exit.
+    protected override void OnFormClosing(FormClosingEventArgs e) => e.Cancel = e.CloseReason == CloseReason.ApplicationExitCall;
+
     [STAThread]
     static void Main(string[] args)
     {
@@ -81,6 +84,7 @@ public class Ide : Form
             case "get_Solution": return Auto.Make<EnvDTE.Solution>(Host);
             case "get_FullName": case "get_FileName": return OpenSolution;
             case "Close": OpenSolution = ""; return null;
+            case "Quit": Close(); return null;
             case "get_Item": return Auto.Make<CommandBar>(Host);
             case "get_Controls": return Auto.Make<CommandBarControls>(Host);
             case "get_Count": return Standard.Items.Count;
