@@ -77,7 +77,7 @@ namespace VSHistoryRemove
                     CommandBar cmdBarMenu = cbs["Standard"];
                     
                     // Count + 1 places the button at the end of the Standard toolbar.
-                    CommandBarControl  cmdBtn = (CommandBarControl)command.AddControl(cmdBarMenu, cmdBarMenu.Controls.Count + 1);
+                    command.AddControl(cmdBarMenu, cmdBarMenu.Controls.Count + 1);
                 }
                 catch (System.ArgumentException)
                 {
@@ -97,7 +97,7 @@ namespace VSHistoryRemove
 				{
 					// The command is always reported as supported and enabled, with no condition
 					// on IDE state.
-					status = (vsCommandStatus)vsCommandStatus.vsCommandStatusSupported|vsCommandStatus.vsCommandStatusEnabled;
+					status = vsCommandStatus.vsCommandStatusSupported|vsCommandStatus.vsCommandStatusEnabled;
 					return;
 				}
 			}
